@@ -1,0 +1,7 @@
+using System.Windows;
+namespace UsbLogger
+{
+    public partial class App : Application
+    {
+    }
+}
