@@ -93,7 +93,7 @@ namespace UsbLogger
                 // The offset in hours is split at the decimal point and the fraction is turned
                 // into minutes. For example, 5.5 gives "5" and "50", and 50 * 0.6 = 30; 5.75 gives
                 // 75 * 0.6 = 45.
-                var timeZone = System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).TotalHours.ToString().TrimEnd('0').TrimEnd('.').Split('.');
+                var timeZone = System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).TotalHours.ToString().Split('.');
                 if (timeZone.Length > 1)
                 {
                     _TimeZone = Convert.ToInt32(timeZone[0]);
@@ -103,8 +103,8 @@ namespace UsbLogger
                 {
                     _TimeZone = Convert.ToInt32(timeZone[0]);
                 }
-                // Positive offsets need a leading "+" to match the combo items.
-                this.cbbTimeZone.SelectedValue = _TimeZone > 0 ? "+" + _TimeZone.ToString() : _TimeZone.ToString();
+                // Positive offsets need a leading "+", and 0 is "UTC", to match the combo items.
+                this.cbbTimeZone.SelectedValue = _TimeZone > 0 ? "+" + _TimeZone.ToString() : _TimeZone == 0 ? "UTC" : _TimeZone.ToString();
                 this.cbbTimeZoneMinute.SelectedValue = this._TimeZone_Min.ToString().PadLeft(2, '0');
             }
             catch (Exception)
