@@ -381,20 +381,14 @@ namespace UsbLogger
                 if (config.TemperatureAlarmList.Count > 0)
                 {
                     var temperatureAlarm = config.TemperatureAlarmList[0];
-                    if (temperatureAlarm.L_Enable)
-                    {
-                        this.ccbLT.IsChecked = true;
-                    }
+                    this.ccbLT.IsChecked = temperatureAlarm.L_Enable;
                     this.txtLT.Text = temperatureAlarm.L.ToString();
                     this.cbbAlarmTypeLT.SelectedIndex = temperatureAlarm.L_AlarmType;
                     this.cbbLT_h.SelectedIndex = GetTime((int)temperatureAlarm.L_DelayTime)[0];
                     this.cbbLT_m.SelectedIndex = GetTime((int)temperatureAlarm.L_DelayTime)[1];
 
 
-                    if (temperatureAlarm.H_Enable)
-                    {
-                        this.ccbHT.IsChecked = true;
-                    }
+                    this.ccbHT.IsChecked = temperatureAlarm.H_Enable;
                     this.txtHT.Text = temperatureAlarm.H.ToString();
                     this.cbbAlarmTypeHT.SelectedIndex = temperatureAlarm.H_AlarmType;
                     this.cbbHT_h.SelectedIndex = GetTime((int)temperatureAlarm.H_DelayTime)[0];
@@ -1765,6 +1759,7 @@ namespace UsbLogger
 
         private void cbbTimeFormat_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            this.TimeFormat = this.cbbTimeFormat.SelectedIndex == 0 ? "MM/dd/yy HH:mm:ss" : "dd/MM/yy HH:mm:ss";
         }
         #endregion
 
