@@ -93,7 +93,7 @@ namespace UsbLogger
                 // The offset in hours is split at the decimal point and the fraction is turned
                 // into minutes. For example, 5.5 gives "5" and "50", and 50 * 0.6 = 30; 5.75 gives
                 // 75 * 0.6 = 45.
-                var timeZone = System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).TotalHours.ToString().Split('.');
+                var timeZone = System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).Split('.');
                 if (timeZone.Length > 1)
                 {
                     _TimeZone = Convert.ToInt32(timeZone[0]);
@@ -105,7 +105,7 @@ namespace UsbLogger
                 }
                 // Positive offsets need a leading "+", and 0 is "UTC", to match the combo items.
                 this.cbbTimeZone.SelectedValue = _TimeZone > 0 ? "+" + _TimeZone.ToString() : _TimeZone == 0 ? "UTC" : _TimeZone.ToString();
-                this.cbbTimeZoneMinute.SelectedValue = this._TimeZone_Min.ToString().PadLeft(2, '0');
+                this.cbbTimeZoneMinute.SelectedValue = Math.Abs(this._TimeZone_Min).ToString().PadLeft(2, '0');
             }
             catch (Exception)
             {
@@ -432,7 +432,7 @@ namespace UsbLogger
             }
             catch (Exception)
             {
-
+                MessageBox.Show("Не удалось прочитать настройки!", "Подсказки", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
         private DeviceConfig GetConfig()
@@ -626,7 +626,7 @@ namespace UsbLogger
                     ID = this.DeviceID,
                     DType = Model.DeviceType.TempU04,
                     Hardware = this.HardwareType,
-                    FirmwareVersion = Convert.ToInt32(this.FirmwareVersion.Substring(1), 16)
+                    FirmwareVersion = this.FirmwareVersion == string.Empty ? 0 : Convert.ToInt32(this.FirmwareVersion.Substring(1), 16)
                 });
                 config.TemperatureUnit = this.rbtTemperatureUnit2.IsChecked == true ? 1 : 0;
                 config.Interval = interval;
@@ -817,9 +817,8 @@ namespace UsbLogger
                 config.Timezone[0] = timezone;
 
                 config.RepeateStart = -1;
-                // The hex string is compared as a decimal number, so "0108" counts as 108. A
-                // version holding A-F digits throws here, and the catch then returns null.
-                if (Convert.ToInt32(this.FirmwareVersion) >= Convert.ToInt32("0108"))
+                // The firmware version is hex text, so "010A" counts as newer than "0108".
+                if (Convert.ToInt32(this.FirmwareVersion, 16) >= Convert.ToInt32("0108", 16))
                 {
                     // Both 0 and 255 read as repeat-start off.
                     config.RepeateStart = (bytes[17] == 0 || bytes[17] == 255) ? 0 : 1;                 
@@ -1076,9 +1075,9 @@ namespace UsbLogger
                         this.cbbStartTime_m.SelectedIndex = 0;
                     }
 
-                    // Feature gates compare hex strings as decimals. "0100" enables time-zone
-                    // minutes, time format and description, and "0104" enables the LCD and
-                    // start-mode controls.
+                    // The hardware-type gates compare hex strings as decimals, the firmware gate
+                    // as hex. "0100" enables time-zone minutes, time format and description, and
+                    // "0104" enables the LCD and start-mode controls.
                     if (Convert.ToInt32(this.HardwareType) >= Convert.ToInt32("0100"))
                     {
                         this.cbbTimeZoneMinute.IsEnabled = true;
@@ -1097,7 +1096,7 @@ namespace UsbLogger
                     }
 
                     layoutRepeateStart.Visibility = Visibility.Hidden;
-                    if (Convert.ToInt32(this.FirmwareVersion) >= Convert.ToInt32("0108"))
+                    if (Convert.ToInt32(this.FirmwareVersion, 16) >= Convert.ToInt32("0108", 16))
                     {
                         layoutRepeateStart.Visibility = Visibility.Visible;
                     }
@@ -1249,7 +1248,7 @@ namespace UsbLogger
                     bytes[0x0f] = (byte)(0x100 + timezoneHour);
                 }
                 //重复启动
-                if (Convert.ToInt32(this.FirmwareVersion) >= Convert.ToInt32("0108"))
+                if (Convert.ToInt32(this.FirmwareVersion, 16) >= Convert.ToInt32("0108", 16))
                 {
                     if (config.RepeateStart == 1)
                     {
@@ -2052,7 +2051,7 @@ namespace UsbLogger
             try
             {
                 byte[] buffer = null;
-                using (FileStream reader = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "font_ru-RU.bin", FileMode.Open))
+                using (FileStream reader = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "font_ru-RU.bin", FileMode.Open, FileAccess.Read))
                 {
                     buffer = new byte[reader.Length];
                     reader.Read(buffer, 0, buffer.Length);
