@@ -906,22 +906,22 @@ namespace UsbLogger
                 // The 56-byte description field is zero-padded. Trailing zero hex digits are
                 // trimmed, and an odd length gets one "0" back to restore a whole byte. For
                 // example, 41 40 00 gives "414000", which trims to "414", which becomes "4140".
-                var desb = BytesUtil.ToHexString(BytesUtil.CloneRange<byte>(bytes, 48, 56)).TrimEnd('0');
-                if (desb.Length % 2 != 0)
+                var descriptionHex = BytesUtil.ToHexString(BytesUtil.CloneRange<byte>(bytes, 48, 56)).TrimEnd('0');
+                if (descriptionHex.Length % 2 != 0)
                 {
-                    desb += "0";
+                    descriptionHex += "0";
                 }
                 if (config.PDFLanguage == "zh-CN")
                 {
-                    config.Description = Encoding.Default.GetString(BytesUtil.FromHexString(desb));
+                    config.Description = Encoding.Default.GetString(BytesUtil.FromHexString(descriptionHex));
                 }
                 else if (config.PDFLanguage == "ru-RU")
                 {
-                    config.Description = Encoding.GetEncoding("windows-1251").GetString(BytesUtil.FromHexString(desb));
+                    config.Description = Encoding.GetEncoding("windows-1251").GetString(BytesUtil.FromHexString(descriptionHex));
                 }
                 else
                 {
-                    config.Description = Encoding.ASCII.GetString(BytesUtil.FromHexString(desb));
+                    config.Description = Encoding.ASCII.GetString(BytesUtil.FromHexString(descriptionHex));
                 }
 
                 #region 警报
@@ -1300,10 +1300,10 @@ namespace UsbLogger
 
                 // Calibration is written in tenths, low byte first, which matches the parse at
                 // offset 32/33 on read.
-                short temperatureCalibrationR1 = Convert.ToInt16(Convert.ToInt32(Convert.ToDouble(config.TemperatureCalibration) * 10));
+                short temperatureCalibration = Convert.ToInt16(Convert.ToInt32(Convert.ToDouble(config.TemperatureCalibration) * 10));
                 //温度补偿
-                bytes[0x20] = (byte)temperatureCalibrationR1;
-                bytes[0x21] = (byte)((temperatureCalibrationR1) >> 8);
+                bytes[0x20] = (byte)temperatureCalibration;
+                bytes[0x21] = (byte)((temperatureCalibration) >> 8);
 
                 if (config.StartTime > 0)
                 {
@@ -1362,11 +1362,11 @@ namespace UsbLogger
                         {
                             bytes[0x114] = 0x1A;
                             bytes[0x118] = (byte)(temperatureAlarm.H_AlarmType == 1 ? 0x1A : 0x0);
-                            byte[] delayH11 = BitConverter.GetBytes((int)temperatureAlarm.H_DelayTime);
-                            bytes[0x104] = delayH11[0];
-                            bytes[0x105] = delayH11[1];
-                            bytes[0x106] = delayH11[2];
-                            bytes[0x107] = delayH11[3];
+                            byte[] delayH1 = BitConverter.GetBytes((int)temperatureAlarm.H_DelayTime);
+                            bytes[0x104] = delayH1[0];
+                            bytes[0x105] = delayH1[1];
+                            bytes[0x106] = delayH1[2];
+                            bytes[0x107] = delayH1[3];
                             // A threshold of -1000 leaves its two bytes at zero.
                             if (temperatureAlarm.H != -1000)
                             {
@@ -1383,11 +1383,11 @@ namespace UsbLogger
                         {
                             bytes[0x116] = 0x1A;
                             bytes[0x11a] = (byte)(temperatureAlarm.L_AlarmType == 1 ? 0x1A : 0x0);
-                            byte[] delayL11 = BitConverter.GetBytes((int)temperatureAlarm.L_DelayTime);
-                            bytes[0x10c] = delayL11[0];
-                            bytes[0x10d] = delayL11[1];
-                            bytes[0x10e] = delayL11[2];
-                            bytes[0x10f] = delayL11[3];
+                            byte[] delayL1 = BitConverter.GetBytes((int)temperatureAlarm.L_DelayTime);
+                            bytes[0x10c] = delayL1[0];
+                            bytes[0x10d] = delayL1[1];
+                            bytes[0x10e] = delayL1[2];
+                            bytes[0x10f] = delayL1[3];
                             if (temperatureAlarm.L != -1000)
                             {
                                 var temperature = Convert.ToInt16(Math.Round(Convert.ToDouble(temperatureAlarm.L) * 10, 0));
@@ -1404,11 +1404,11 @@ namespace UsbLogger
                         {
                             bytes[0x115] = 0x1A;
                             bytes[0x119] = (byte)(temperatureAlarm.H_AlarmType == 1 ? 0x1A : 0x0);
-                            byte[] delayH12 = BitConverter.GetBytes((int)temperatureAlarm.H_DelayTime);
-                            bytes[0x108] = delayH12[0];
-                            bytes[0x109] = delayH12[1];
-                            bytes[0x10a] = delayH12[2];
-                            bytes[0x10b] = delayH12[3];
+                            byte[] delayH2 = BitConverter.GetBytes((int)temperatureAlarm.H_DelayTime);
+                            bytes[0x108] = delayH2[0];
+                            bytes[0x109] = delayH2[1];
+                            bytes[0x10a] = delayH2[2];
+                            bytes[0x10b] = delayH2[3];
                             if (temperatureAlarm.H != -1000)
                             {
                                 var temperature = Convert.ToInt16(Math.Round(Convert.ToDouble(temperatureAlarm.H) * 10, 0));
@@ -1421,11 +1421,11 @@ namespace UsbLogger
                         {
                             bytes[0x117] = 0x1a;
                             bytes[0x11b] = (byte)(temperatureAlarm.L_AlarmType == 1 ? 0x1A : 0x0);
-                            byte[] delayL12 = BitConverter.GetBytes((int)temperatureAlarm.L_DelayTime);
-                            bytes[0x110] = delayL12[0];
-                            bytes[0x111] = delayL12[1];
-                            bytes[0x112] = delayL12[2];
-                            bytes[0x113] = delayL12[3];
+                            byte[] delayL2 = BitConverter.GetBytes((int)temperatureAlarm.L_DelayTime);
+                            bytes[0x110] = delayL2[0];
+                            bytes[0x111] = delayL2[1];
+                            bytes[0x112] = delayL2[2];
+                            bytes[0x113] = delayL2[3];
                             if (temperatureAlarm.L != -1000)
                             {
                                 var temperature = Convert.ToInt16(Math.Round(Convert.ToDouble(temperatureAlarm.L) * 10, 0));
@@ -1488,16 +1488,16 @@ namespace UsbLogger
         {
             try
             {
-                IntPtr hDrive5 = FindDevice(vendor, product, null);
+                IntPtr hDrive = FindDevice(vendor, product, null);
                 byte[] bytesConfig = new byte[512];
-                if (!SendHReadData(hDrive5, (byte)0xEC, bytesConfig, bytesConfig.Length, 0X00018000))
+                if (!SendHReadData(hDrive, (byte)0xEC, bytesConfig, bytesConfig.Length, 0X00018000))
                 {
-                    CloseHandle(hDrive5);
+                    CloseHandle(hDrive);
                     return false;
                 }
                 else
                 {
-                    CloseHandle(hDrive5);
+                    CloseHandle(hDrive);
                 }
                 // A read-back sensor type that differs from the one written fails the check.
                 if (TypeName == "Temperature & humidity sensor" && bytesConfig[2] != 1)
@@ -1619,8 +1619,8 @@ namespace UsbLogger
 
         private void btnInfo_Click(object sender, RoutedEventArgs e)
         {
-            About _AboutWindws = new About();
-            _AboutWindws.ShowDialog();
+            About aboutWindow = new About();
+            aboutWindow.ShowDialog();
         }
 
         private void btnExit_Click(object sender, RoutedEventArgs e)
