@@ -307,32 +307,32 @@ namespace UsbLogger
                     var startDay = DateTimeUtil.GetDateTime(config.StartTime).Day;
                     var startHour = DateTimeUtil.GetDateTime(config.StartTime).Hour;
                     var startMinute = DateTimeUtil.GetDateTime(config.StartTime).Minute;
-                    if (Convert.ToInt32(startYear) > 2018)
+                    if (startYear > 2018)
                     {
-                        this.cbbStartTime_y.SelectedIndex = Convert.ToInt32(startYear) - 2018;
+                        this.cbbStartTime_y.SelectedIndex = startYear - 2018;
                     }
                     else
                     {
                         this.cbbStartTime_y.SelectedIndex = 0;
                     }
-                    if (Convert.ToInt32(startMonth) > 0)
+                    if (startMonth > 0)
                     {
-                        this.cbbStartTime_mm.SelectedIndex = Convert.ToInt32(startMonth) - 1;
+                        this.cbbStartTime_mm.SelectedIndex = startMonth - 1;
                     }
                     else
                     {
                         this.cbbStartTime_mm.SelectedIndex = 0;
                     }
-                    if (Convert.ToInt32(startDay) > 0)
+                    if (startDay > 0)
                     {
-                        this.cbbStartTime_d.SelectedIndex = Convert.ToInt32(startDay) - 1;
+                        this.cbbStartTime_d.SelectedIndex = startDay - 1;
                     }
                     else
                     {
                         this.cbbStartTime_d.SelectedIndex = 0;
                     }
-                    this.cbbStartTime_h.SelectedIndex = Convert.ToInt32(startHour);
-                    this.cbbStartTime_m.SelectedIndex = Convert.ToInt32(startMinute);
+                    this.cbbStartTime_h.SelectedIndex = startHour;
+                    this.cbbStartTime_m.SelectedIndex = startMinute;
                 }
                 else
                 {
@@ -561,7 +561,7 @@ namespace UsbLogger
                 }
 
 
-                var delayHT = Convert.ToInt32(Convert.ToInt32(this.cbbHT_h.Text) * 60 * 60 + Convert.ToInt32(this.cbbHT_m.Text) * 60);
+                var delayHT = Convert.ToInt32(this.cbbHT_h.Text) * 60 * 60 + Convert.ToInt32(this.cbbHT_m.Text) * 60;
                 if (this.ccbHT.IsChecked == true)
                 {
                     // A delay of 0 is allowed; otherwise the delay must be 10 s to 356400 s (99
@@ -572,7 +572,7 @@ namespace UsbLogger
                         return null;
                     }
                 }
-                var delayHT2 = Convert.ToInt32(Convert.ToInt32(this.cbbHT2_h.Text) * 60 * 60 + Convert.ToInt32(this.cbbHT2_m.Text) * 60);
+                var delayHT2 = Convert.ToInt32(this.cbbHT2_h.Text) * 60 * 60 + Convert.ToInt32(this.cbbHT2_m.Text) * 60;
 
                 if (this.ccbHT2.IsChecked == true)
                 {
@@ -582,7 +582,7 @@ namespace UsbLogger
                         return null;
                     }
                 }
-                var delayLT = Convert.ToInt32(Convert.ToInt32(this.cbbLT_h.Text) * 60 * 60 + Convert.ToInt32(this.cbbLT_m.Text) * 60);
+                var delayLT = Convert.ToInt32(this.cbbLT_h.Text) * 60 * 60 + Convert.ToInt32(this.cbbLT_m.Text) * 60;
                 if (this.ccbLT.IsChecked == true)
                 {
                     if (delayLT > 0 && delayLT < 10 || delayLT > 356400)
@@ -591,7 +591,7 @@ namespace UsbLogger
                         return null;
                     }
                 }
-                var delayLT2 = Convert.ToInt32(Convert.ToInt32(this.cbbLT2_h.Text) * 60 * 60 + Convert.ToInt32(this.cbbLT2_m.Text) * 60);
+                var delayLT2 = Convert.ToInt32(this.cbbLT2_h.Text) * 60 * 60 + Convert.ToInt32(this.cbbLT2_m.Text) * 60;
 
                 if (this.ccbLT2.IsChecked == true)
                 {
@@ -697,7 +697,7 @@ namespace UsbLogger
                 {
                     temperatureAlarm.L_Enable = false;
                 }
-                temperatureAlarm.L = Convert.ToDouble(this.txtLT.Text.ToString());
+                temperatureAlarm.L = Convert.ToDouble(this.txtLT.Text);
                 temperatureAlarm.L_AlarmType = this.cbbAlarmTypeLT.SelectedIndex;
                 temperatureAlarm.L_DelayTime = delayLT;
 
@@ -710,7 +710,7 @@ namespace UsbLogger
                 {
                     temperatureAlarm.H_Enable = false;
                 }
-                temperatureAlarm.H = Convert.ToDouble(this.txtHT.Text.ToString());
+                temperatureAlarm.H = Convert.ToDouble(this.txtHT.Text);
                 temperatureAlarm.H_AlarmType = this.cbbAlarmTypeHT.SelectedIndex;
                 temperatureAlarm.H_DelayTime = delayHT;
                 config.TemperatureAlarmList.Add(temperatureAlarm);
@@ -726,7 +726,7 @@ namespace UsbLogger
                 {
                     temperatureAlarm2.L_Enable = false;
                 }
-                temperatureAlarm2.L = Convert.ToDouble(this.txtLT2.Text.ToString());
+                temperatureAlarm2.L = Convert.ToDouble(this.txtLT2.Text);
                 temperatureAlarm2.L_AlarmType = this.cbbAlarmTypeLT2.SelectedIndex;
                 temperatureAlarm2.L_DelayTime = delayLT2;
 
@@ -739,7 +739,7 @@ namespace UsbLogger
                 {
                     temperatureAlarm2.H_Enable = false;
                 }
-                temperatureAlarm2.H = Convert.ToDouble(this.txtHT2.Text.ToString());
+                temperatureAlarm2.H = Convert.ToDouble(this.txtHT2.Text);
                 temperatureAlarm2.H_AlarmType = this.cbbAlarmTypeHT2.SelectedIndex;
                 temperatureAlarm2.H_DelayTime = delayHT2;
                 config.TemperatureAlarmList.Add(temperatureAlarm2);
@@ -849,12 +849,11 @@ namespace UsbLogger
                 config.DeviceDateTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(year + "/" + month + "/" + day + " " + hour + ":" + minute + ":" + second));
 
                 // Minute offsets outside 0..60 are replaced with 0.
-                int zoneMin = Convert.ToInt32(bytes[28]);
+                int zoneMin = bytes[28];
                 if (zoneMin < 0 || zoneMin > 60)
                 {
                     zoneMin = 0;
                 }
-                config.DeviceDateTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(year + "/" + month + "/" + day + " " + hour + ":" + minute + ":" + second));
                 config.Timezone[1] = zoneMin;
 
                 if (bytes[29] == 26)
@@ -893,7 +892,7 @@ namespace UsbLogger
                 config.LCD = -1;
                 if (bytes[42] != 0)
                 {
-                    config.LCD = Convert.ToInt32(bytes[42]);
+                    config.LCD = bytes[42];
                 }
                 // When byte 43 is zero there is no scheduled start, and StartTime becomes -1
                 // whatever the date bytes held. SaveSetting writes this byte from StartTime > -1.
@@ -956,10 +955,10 @@ namespace UsbLogger
                 long delayL2 = BitConverter.ToInt32(BytesUtil.CloneRange<byte>(bytes, 272, 4), 0);
 
                 // A flag byte counts as set only when it equals 0x1A (26); any other value is off.
-                var H1OnOff = bytes[276] == 26 ? true : false;
-                var H2OnOff = bytes[277] == 26 ? true : false;
-                var L1OnOff = bytes[278] == 26 ? true : false;
-                var L2OnOff = bytes[279] == 26 ? true : false;
+                var H1OnOff = bytes[276] == 26;
+                var H2OnOff = bytes[277] == 26;
+                var L1OnOff = bytes[278] == 26;
+                var L2OnOff = bytes[279] == 26;
                 int H1duration = bytes[280] == 0x1A ? 1 : 0;
                 int H2duration = bytes[281] == 0x1A ? 1 : 0;
                 int L1duration = bytes[282] == 0x1A ? 1 : 0;
@@ -1138,7 +1137,7 @@ namespace UsbLogger
                     {
                         // The device ID is 12 ASCII bytes read from a separate address before the
                         // 512-byte settings block.
-                        this.DeviceID = System.Text.Encoding.ASCII.GetString(bytes, 0, bytes.Length);
+                        this.DeviceID = Encoding.ASCII.GetString(bytes, 0, bytes.Length);
                     }));
                     bytes = new byte[512];
                     if (!SendHReadData(hDrive, 0xEC, bytes, bytes.Length, 0X00018000))
@@ -1204,24 +1203,24 @@ namespace UsbLogger
                 #region 参数设置
                 byte[] bytes = new byte[512];
                 // Every settings block written starts with 5A A5.
-                bytes[0] = (byte)0x5a;
-                bytes[1] = (byte)0xA5;
+                bytes[0] = 0x5a;
+                bytes[1] = 0xA5;
                 if (this.TypeName == "Temperature & humidity sensor")
                 {
-                    bytes[2] = (byte)0x01;
+                    bytes[2] = 0x01;
                 }
                 else
                 {
-                    bytes[2] = (byte)0x02;
+                    bytes[2] = 0x02;
                 }
                 //温度单位
                 if (config.TemperatureUnit == 1)
                 {
-                    bytes[3] = (byte)0x01;
+                    bytes[3] = 0x01;
                 }
                 else
                 {
-                    bytes[3] = (byte)0x0;
+                    bytes[3] = 0x0;
                 }
                 //保存时间间隔
                 int interval = config.Interval;
@@ -1300,7 +1299,7 @@ namespace UsbLogger
 
                 // Calibration is written in tenths, low byte first, which matches the parse at
                 // offset 32/33 on read.
-                short temperatureCalibration = Convert.ToInt16(Convert.ToInt32(Convert.ToDouble(config.TemperatureCalibration) * 10));
+                short temperatureCalibration = Convert.ToInt16(Convert.ToInt32(config.TemperatureCalibration * 10));
                 //温度补偿
                 bytes[0x20] = (byte)temperatureCalibration;
                 bytes[0x21] = (byte)((temperatureCalibration) >> 8);
@@ -1373,7 +1372,7 @@ namespace UsbLogger
                                 // Tenths are rounded with the default to-even rule. For example,
                                 // -12.35 becomes -123.5, which rounds to -124, written as 0x84
                                 // 0xFF.
-                                var temperature = Convert.ToInt16(Math.Round(Convert.ToDouble(temperatureAlarm.H) * 10, 0));
+                                var temperature = Convert.ToInt16(Math.Round(temperatureAlarm.H * 10, 0));
                                 bytes[0x04] = (byte)temperature;
                                 bytes[0x05] = (byte)(temperature >> 8);
                             }
@@ -1390,7 +1389,7 @@ namespace UsbLogger
                             bytes[0x10f] = delayL1[3];
                             if (temperatureAlarm.L != -1000)
                             {
-                                var temperature = Convert.ToInt16(Math.Round(Convert.ToDouble(temperatureAlarm.L) * 10, 0));
+                                var temperature = Convert.ToInt16(Math.Round(temperatureAlarm.L * 10, 0));
                                 bytes[0x06] = (byte)temperature;
                                 bytes[0x07] = (byte)(temperature >> 8);
                             }
@@ -1411,7 +1410,7 @@ namespace UsbLogger
                             bytes[0x10b] = delayH2[3];
                             if (temperatureAlarm.H != -1000)
                             {
-                                var temperature = Convert.ToInt16(Math.Round(Convert.ToDouble(temperatureAlarm.H) * 10, 0));
+                                var temperature = Convert.ToInt16(Math.Round(temperatureAlarm.H * 10, 0));
                                 bytes[0x100] = (byte)(temperature);
                                 bytes[0x101] = (byte)(temperature >> 8);
                             }
@@ -1428,7 +1427,7 @@ namespace UsbLogger
                             bytes[0x113] = delayL2[3];
                             if (temperatureAlarm.L != -1000)
                             {
-                                var temperature = Convert.ToInt16(Math.Round(Convert.ToDouble(temperatureAlarm.L) * 10, 0));
+                                var temperature = Convert.ToInt16(Math.Round(temperatureAlarm.L * 10, 0));
                                 bytes[0x102] = (byte)(temperature);
                                 bytes[0x103] = (byte)(temperature >> 8);
                             }
@@ -1490,7 +1489,7 @@ namespace UsbLogger
             {
                 IntPtr hDrive = FindDevice(vendor, product, null);
                 byte[] bytesConfig = new byte[512];
-                if (!SendHReadData(hDrive, (byte)0xEC, bytesConfig, bytesConfig.Length, 0X00018000))
+                if (!SendHReadData(hDrive, 0xEC, bytesConfig, bytesConfig.Length, 0X00018000))
                 {
                     CloseHandle(hDrive);
                     return false;
@@ -1714,13 +1713,13 @@ namespace UsbLogger
                 {
                     var lt = Convert.ToDouble(this.txtLT.Text);
                     var ht = Convert.ToDouble(this.txtHT.Text);
-                    this.txtLT.Text = Convert.ToDouble(Math.Round((lt - 32) / 1.8, 1)).ToString();
-                    this.txtHT.Text = Convert.ToDouble(Math.Round((ht - 32) / 1.8, 1)).ToString();
+                    this.txtLT.Text = Math.Round((lt - 32) / 1.8, 1).ToString();
+                    this.txtHT.Text = Math.Round((ht - 32) / 1.8, 1).ToString();
 
                     var lt2 = Convert.ToDouble(this.txtLT2.Text);
                     var ht2 = Convert.ToDouble(this.txtHT2.Text);
-                    this.txtLT2.Text = Convert.ToDouble(Math.Round((lt2 - 32) / 1.8, 1)).ToString();
-                    this.txtHT2.Text = Convert.ToDouble(Math.Round((ht2 - 32) / 1.8, 1)).ToString();
+                    this.txtLT2.Text = Math.Round((lt2 - 32) / 1.8, 1).ToString();
+                    this.txtHT2.Text = Math.Round((ht2 - 32) / 1.8, 1).ToString();
                 }
                 catch (Exception)
                 {
@@ -1737,13 +1736,13 @@ namespace UsbLogger
                 {
                     var lt = Convert.ToDouble(this.txtLT.Text);
                     var ht = Convert.ToDouble(this.txtHT.Text);
-                    this.txtLT.Text = Convert.ToDouble(Math.Round(lt * 1.8 + 32, 1)).ToString();
-                    this.txtHT.Text = Convert.ToDouble(Math.Round(ht * 1.8 + 32, 1)).ToString();
+                    this.txtLT.Text = Math.Round(lt * 1.8 + 32, 1).ToString();
+                    this.txtHT.Text = Math.Round(ht * 1.8 + 32, 1).ToString();
 
                     var lt2 = Convert.ToDouble(this.txtLT2.Text);
                     var ht2 = Convert.ToDouble(this.txtHT2.Text);
-                    this.txtLT2.Text = Convert.ToDouble(Math.Round(lt2 * 1.8 + 32, 1)).ToString();
-                    this.txtHT2.Text = Convert.ToDouble(Math.Round(ht2 * 1.8 + 32, 1)).ToString();
+                    this.txtLT2.Text = Math.Round(lt2 * 1.8 + 32, 1).ToString();
+                    this.txtHT2.Text = Math.Round(ht2 * 1.8 + 32, 1).ToString();
                 }
                 catch (Exception)
                 {
